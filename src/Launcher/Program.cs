@@ -23,17 +23,19 @@ namespace Launcher
 
         static int Main(string[] args)
         {
-            tapeFilesPath = @"D:\VSProjects\ZXSpectrum\Cuadragon\Cuadragon\Cuadragon\TapeFiles\";
-            zxbPath = @"D:\ZX Spectrum\ZXBasic compiler\";
-            emulatorExe = @"D:\ZX Spectrum\ZX Spin 0.7s\ZXSpin.exe";
-            tzxMerge = @"D:\ZX Spectrum\tzxutils\";
+            tapeFilesPath = Environment.GetEnvironmentVariable("TAPEFILES_PATH") ?? @"D:\VSProjects\ZXSpectrum\Cuadragon\Cuadragon\Cuadragon\TapeFiles\";
+            zxbPath = Environment.GetEnvironmentVariable("ZXB_PATH") ?? @"D:\ZX Spectrum\ZXBasic compiler\";
+            emulatorExe = Environment.GetEnvironmentVariable("EMULATOR_EXE") ?? @"D:\ZX Spectrum\ZX Spin 0.7s\ZXSpin.exe";
+            tzxMerge = Environment.GetEnvironmentVariable("TZXMERGE_PATH") ?? @"D:\ZX Spectrum\tzxutils\";
+
+            if (args.Length > 0) accion = args[0];
 
             switch (accion)
             {
                 case "CompilarMain":
                     mainFile = "Cuadragon";
                     masterFile = "Master";
-                    sourcePath = @"D:\VSProjects\ZXSpectrum\Cuadragon\Cuadragon\Cuadragon\ZxBasicFiles\";
+                    sourcePath = Environment.GetEnvironmentVariable("SOURCE_PATH") ?? @"D:\VSProjects\ZXSpectrum\Cuadragon\Cuadragon\Cuadragon\ZxBasicFiles\";
                     zxbParameters = @"-O 3 -S 26000 -H 2900 --strict";
                     enlazarTzx = true;
                     break;
@@ -41,7 +43,7 @@ namespace Launcher
                 case "CompilarRecursos":
                     mainFile = "ResourcesGenerator";
                     masterFile = mainFile;
-                    sourcePath = @"D:\VSProjects\ZXSpectrum\Cuadragon\Cuadragon\Cuadragon\Resources\";
+                    sourcePath = Environment.GetEnvironmentVariable("SOURCE_PATH") ?? @"D:\VSProjects\ZXSpectrum\Cuadragon\Cuadragon\Cuadragon\Resources\";
                     zxbParameters = @"-a -O 0 --strict -B";
                     enlazarTzx = false;
                     break;
@@ -85,7 +87,7 @@ namespace Launcher
                 if (File.Exists(fileMaster)) File.Delete(fileMaster);
 
                 Ejecutar(Path.Combine(tzxMerge, "tzxmerge.exe"),
-                    $@"-o ""{tapeFilesPath}\Master.tzx"" ""{tapeFilesPath}\Loader.tzx"" ""{tapeFilesPath}\Screen.tzx"" ""{tapeFilesPath}\Cuadragon.tzx"" ""{tapeFilesPath}\Resources.tzx""",
+                    $@"-o ""Master.tzx"" ""Loader.tzx"" ""Screen.tzx"" ""Cuadragon.tzx"" ""Resources.tzx""",
                     tapeFilesPath);
             }
 
