@@ -87,7 +87,7 @@ namespace Launcher
                 if (File.Exists(fileMaster)) File.Delete(fileMaster);
 
                 Ejecutar(Path.Combine(tzxMerge, "tzxmerge.exe"),
-                    $@"-o ""Master.tzx"" ""Loader.tzx"" ""Screen.tzx"" ""Cuadragon.tzx"" ""Resources.tzx""",
+                    @"-o ""Master.tzx"" ""Loader.tzx"" ""Screen.tzx"" ""Cuadragon.tzx"" ""Resources.tzx""",
                     tapeFilesPath);
             }
 
@@ -96,7 +96,7 @@ namespace Launcher
             Console.ForegroundColor = ConsoleColor.Black;
 
             // Ejecutamos
-            Ejecutar(emulatorExe, "\"" + Path.Combine(tapeFilesPath, masterFile + ".tzx\""), Path.Combine(tapeFilesPath));
+            Ejecutar(emulatorExe, "\"" + Path.Combine(tapeFilesPath, masterFile + ".tzx\""), tapeFilesPath);
             return 0;
         }
 
